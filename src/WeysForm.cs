@@ -84,7 +84,7 @@ namespace Weys
                         ApplySkin(s);
                         foreach (MenuItem item in menuItemSkins.MenuItems)
                         {
-                            if (settings.SkinFileName.Equals(item.Tag))
+                            if (settings.SkinFileName.Equals(System.IO.Path.GetFileName((String)item.Tag)))
                             {
                                 item.Checked = true;
                             }
@@ -421,7 +421,7 @@ namespace Weys
 					row=reader.ReadLine();
 				}
 				row=row.Substring(8);
-				skin.ActiveSkin.SkinImage=new Bitmap(".\\skins\\"+row);
+				skin.ActiveSkin.SkinImage=new Bitmap("./skins/"+row);
 				row.Trim();
 
 
@@ -650,10 +650,10 @@ namespace Weys
 				DateTime.Now.Year,DateTime.Now.Month,DateTime.Now.Day,DateTime.Now.Hour,DateTime.Now.Minute,DateTime.Now.Second);
 			
 			
-			if (System.IO.File.Exists(baseName+"."+settings.DefaultSaveFormat))
+			if (System.IO.File.Exists(settings.DefaultSavePath+baseName+"."+settings.DefaultSaveFormat))
 			{
 				int i=2;
-				while (System.IO.File.Exists(baseName +"_"+i+"."+settings.DefaultSaveFormat))
+				while (System.IO.File.Exists(settings.DefaultSavePath+baseName +"_"+i+"."+settings.DefaultSaveFormat))
 				{
 					i++;
 				}
@@ -815,7 +815,7 @@ namespace Weys
 				if (s.IsTransparencyEnabled)
 					img.MakeTransparent(s.TransparencyColor);
 				String imageFile=s.Name+"_"+sp.Name+".png";
-				img.Save(".\\webpage\\res\\"+imageFile, System.Drawing.Imaging.ImageFormat.Png);
+				img.Save("./webpage/res/"+imageFile, System.Drawing.Imaging.ImageFormat.Png);
 				writer.Write("<img width="+img.Width + " height="+img.Height + " src=\"./res/"+imageFile+ "\"></img>");
 			}
 

@@ -1,0 +1,77 @@
+using System;
+using System.Drawing;
+using System.Windows.Forms;
+using Xunit;
+
+namespace Weys
+{
+	public class SettingsTests : FormTest
+	{
+		[Fact]
+		public void ThePlainSizeAndPositionComeBackAfterARestart()
+		{
+			WeysForm form = Start();
+			TextBox width = Get<TextBox>(form, "textBoxWidth");
+			width.Text = "150";
+			Key(width, Keys.Return);
+			form.Location = new Point(33, 44);
+			form.Close();
+
+			form = Start();
+
+			Assert.Equal(new Rectangle(20, 20, 150, 220), CaptureArea(form));
+			Assert.Equal(new Point(33, 44), form.Location);
+			Assert.Contains("<DefaultCaptureSize>", System.IO.File.ReadAllText("settings.xml"));
+		}
+
+		[Fact]
+		public void TheSkinAndItsModeComeBackAfterARestart()
+		{
+			SaveSkin("N70", 2);
+			SaveSkin("N80", 1);
+			WeysForm form = Start();
+			Menu.MenuItemCollection items = Get<MenuItem>(form, "menuItemSkins").MenuItems;
+			int n70 = items[2].Text == "N70" ? 2 : 3;
+			items[n70].PerformClick();
+			Click(form, "menuItemSwitch");
+			form.Location = new Point(30, 40);
+			form.Close();
+
+			form = Start();
+
+			items = Get<MenuItem>(form, "menuItemSkins").MenuItems;
+			Assert.True(items[n70].Checked);
+			Assert.Equal(new Rectangle(10, 20, 60, 60), CaptureArea(form));
+			Assert.Equal(new Point(30, 40), form.Location);
+			Key(form, Keys.PageDown);
+			Assert.True(items[5 - n70].Checked);
+		}
+
+		[Fact]
+		public void TheSettingsMenuAppliesTheFileAsEditedInNotepad()
+		{
+			Start().Close();
+			WeysForm form = Start();
+			String stubs = System.IO.Path.GetFullPath(System.IO.Path.Combine(Folder, "../../../../stubs"));
+			Environment.SetEnvironmentVariable("PATH", stubs + ":" + Environment.GetEnvironmentVariable("PATH"));
+			Environment.SetEnvironmentVariable("EDITOR", "sed -i s/>png</>jpg</");
+
+			Click(form, "menuItemSettings");
+			Click(form, "menuItemCapture");
+
+			Assert.Single(System.IO.Directory.GetFiles("captures", "*.jpg"));
+		}
+
+		[Fact]
+		public void ASettingsFileThatIsNotXmlGivesAnErrorAndTheDefaults()
+		{
+			System.IO.File.WriteAllText("settings.xml", "Position = 10, 10");
+			WeysForm form = null;
+
+			Assert.Equal("Error", CloseMessageBox(delegate { form = Start(); }));
+			Assert.Equal(new Size(216, 290), form.Size);
+			Click(form, "menuItemCapture");
+			Assert.Single(System.IO.Directory.GetFiles("captures", "*.png"));
+		}
+	}
+}
