@@ -15,14 +15,25 @@ namespace Weys
 		}
 
 		/// <summary>
-		/// The frame as Weys starts it. The frame sizes itself in pixels, so it is not scaled to the
-		/// default font at load: Mono's is wider than the one the form was laid out with.
+		/// The frame as Weys starts it. Mono's ContainerControl takes Alt+arrow keys to move the focus,
+		/// where .NET leaves them to the focused box; as input keys they reach its KeyDown, as on Windows.
 		/// </summary>
 		public static WeysForm CreateForm()
 		{
 			WeysForm form = new WeysForm();
-			form.AutoScaleMode = AutoScaleMode.None;
+			foreach (Control control in form.Controls)
+			{
+				control.PreviewKeyDown += new PreviewKeyDownEventHandler(Control_PreviewKeyDown);
+			}
 			return form;
+		}
+
+		private static void Control_PreviewKeyDown(object sender, PreviewKeyDownEventArgs e)
+		{
+			if (e.Alt && e.KeyCode >= Keys.Left && e.KeyCode <= Keys.Down)
+			{
+				e.IsInputKey = true;
+			}
 		}
 	}
 }
