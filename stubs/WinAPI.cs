@@ -89,7 +89,9 @@ namespace Weys
 		/// </summary>
 		public static bool BitBlt(IntPtr hdcDest, int nXDest, int nYDest, int nWidth, int nHeight, IntPtr hdcSrc, int nXSrc, int nYSrc, int dwRop)
 		{
-			Graphics.FromHdc(hdcDest).CopyFromScreen(nXSrc, nYSrc, nXDest, nYDest, new Size(nWidth, nHeight));
+			Graphics destination = Graphics.FromHdc(hdcDest);
+			destination.CopyFromScreen(nXSrc, nYSrc, nXDest, nYDest, new Size(nWidth, nHeight));
+			destination.Dispose();
 			return true;
 		}
 

@@ -101,12 +101,13 @@ namespace Weys
 			return Get<Rectangle>(form, "captureArea");
 		}
 
+		protected delegate void DialogAnswer(Form dialog);
+
 		/// <summary>
-		/// Runs the action, closing the message box it shows; returns that box's caption, or null.
+		/// Runs the action, which opens a dialog, and hands that dialog to the answer.
 		/// </summary>
-		protected static String CloseMessageBox(MethodInvoker action)
+		protected static void WithDialog(MethodInvoker action, DialogAnswer answer)
 		{
-			String caption = null;
 			Timer timer = new Timer();
 			timer.Interval = 100;
 			timer.Tick += delegate
@@ -115,8 +116,8 @@ namespace Weys
 				{
 					if (form.Modal)
 					{
-						caption = form.Text;
-						form.Close();
+						timer.Stop();
+						answer(form);
 						return;
 					}
 				}
@@ -124,6 +125,19 @@ namespace Weys
 			timer.Start();
 			action();
 			timer.Dispose();
+		}
+
+		/// <summary>
+		/// Runs the action, closing the message box it shows; returns that box's caption, or null.
+		/// </summary>
+		protected static String CloseMessageBox(MethodInvoker action)
+		{
+			String caption = null;
+			WithDialog(action, delegate(Form box)
+			{
+				caption = box.Text;
+				box.Close();
+			});
 			return caption;
 		}
 

@@ -97,6 +97,39 @@ namespace Weys
 			image.Dispose();
 		}
 
+		[Fact]
+		public void CaptureAndSaveTakesTheFormatFromTheFileName()
+		{
+			WeysForm form = Start();
+			String path = System.IO.Path.Combine(Folder, "captures/shot.jpg");
+			System.IO.Directory.CreateDirectory("captures");
+
+			WithDialog(delegate { Raise(form, typeof(Control), "OnDoubleClick", EventArgs.Empty); }, delegate(Form dialog)
+			{
+				foreach (Control control in dialog.Controls)
+				{
+					if (control is ComboBox && ((ComboBox)control).DropDownStyle == ComboBoxStyle.DropDown)
+					{
+						control.Text = path;
+					}
+				}
+				((Button)dialog.AcceptButton).PerformClick();
+			});
+
+			Image image = Image.FromFile(path);
+			Assert.Equal(System.Drawing.Imaging.ImageFormat.Jpeg, image.RawFormat);
+			Assert.Equal(new Size(176, 220), image.Size);
+			image.Dispose();
+		}
+
+		[Fact]
+		public void AboutOpensTheVersionBox()
+		{
+			WeysForm form = Start();
+
+			Assert.Equal("About Weys", CloseMessageBox(delegate { Click(form, "menuItemAbout"); }));
+		}
+
 		/// <summary>
 		/// The first capture's path, less its extension.
 		/// </summary>

@@ -15,7 +15,7 @@ namespace Weys
 			width.Text = "150";
 			Key(width, Keys.Return);
 			form.Location = new Point(33, 44);
-			form.Close();
+			Click(form, "menuItemExit");
 
 			form = Start();
 
