@@ -96,6 +96,21 @@ namespace Weys
 			Application.DoEvents();
 		}
 
+		/// <summary>
+		/// The Skins menu's item of that text.
+		/// </summary>
+		protected static MenuItem SkinItem(WeysForm form, String text)
+		{
+			foreach (MenuItem item in Get<MenuItem>(form, "menuItemSkins").MenuItems)
+			{
+				if (item.Text == text)
+				{
+					return item;
+				}
+			}
+			return null;
+		}
+
 		protected static Rectangle CaptureArea(WeysForm form)
 		{
 			return Get<Rectangle>(form, "captureArea");
@@ -155,7 +170,7 @@ namespace Weys
 		}
 
 		/// <summary>
-		/// Saves skins/name.xml: a 80x120 image shared by its modes, mode i's capture area at (10, 10 + 10 i).
+		/// Saves skins/name.xml: a 120x160 image shared by its modes, mode i's capture area at (10, 10 + 10 i).
 		/// </summary>
 		protected static Skin SaveSkin(String name, int modes)
 		{
@@ -166,13 +181,13 @@ namespace Weys
 			skin.IsTransparencyEnabled = true;
 			skin.TransparencyColor = Green;
 			skin.Pieces = new SkinPiece[modes];
-			Bitmap image = SkinImage(80, 120);
+			Bitmap image = SkinImage(120, 160);
 			for (int i = 0; i < modes; i++)
 			{
 				skin.Pieces[i] = new SkinPiece();
 				skin.Pieces[i].Name = "mode" + i;
 				skin.Pieces[i].CaptureAreaOffset = new Point(10, 10 + 10 * i);
-				skin.Pieces[i].CaptureAreaSize = new Size(60, 80 - 20 * i);
+				skin.Pieces[i].CaptureAreaSize = new Size(70, 80 - 20 * i);
 				skin.Pieces[i].SkinImage = image;
 			}
 			skin.Save("skins/" + name + ".xml");

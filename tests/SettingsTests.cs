@@ -30,21 +30,18 @@ namespace Weys
 			SaveSkin("N70", 2);
 			SaveSkin("N80", 1);
 			WeysForm form = Start();
-			Menu.MenuItemCollection items = Get<MenuItem>(form, "menuItemSkins").MenuItems;
-			int n70 = items[2].Text == "N70" ? 2 : 3;
-			items[n70].PerformClick();
+			SkinItem(form, "N70").PerformClick();
 			Click(form, "menuItemSwitch");
 			form.Location = new Point(30, 40);
 			form.Close();
 
 			form = Start();
 
-			items = Get<MenuItem>(form, "menuItemSkins").MenuItems;
-			Assert.True(items[n70].Checked);
-			Assert.Equal(new Rectangle(10, 20, 60, 60), CaptureArea(form));
+			Assert.True(SkinItem(form, "N70").Checked);
+			Assert.Equal(new Rectangle(10, 20, 70, 60), CaptureArea(form));
 			Assert.Equal(new Point(30, 40), form.Location);
 			Key(form, Keys.PageDown);
-			Assert.True(items[5 - n70].Checked);
+			Assert.True(SkinItem(form, "N80").Checked);
 		}
 
 		[Fact]

@@ -21,8 +21,8 @@ namespace Weys
 			Assert.Equal(Green, loaded.TransparencyColor);
 			Assert.Equal("mode1", loaded.Pieces[1].Name);
 			Assert.Equal(new Point(10, 20), loaded.Pieces[1].CaptureAreaOffset);
-			Assert.Equal(new Size(60, 60), loaded.Pieces[1].CaptureAreaSize);
-			Assert.Equal(new Size(80, 120), loaded.Pieces[1].SkinSize);
+			Assert.Equal(new Size(70, 60), loaded.Pieces[1].CaptureAreaSize);
+			Assert.Equal(new Size(120, 160), loaded.Pieces[1].SkinSize);
 			Assert.Equal(Color.Blue.ToArgb(), loaded.Pieces[1].SkinImage.GetPixel(50, 60).ToArgb());
 			Assert.Equal(loaded.Pieces[0].SkinImage, loaded.Pieces[1].SkinImage);
 			String xml = System.IO.File.ReadAllText("skins/N70.xml");
@@ -36,12 +36,12 @@ namespace Weys
 			SaveSkin("SE_K750", 1);
 			WeysForm form = Start();
 			Menu.MenuItemCollection items = Get<MenuItem>(form, "menuItemSkins").MenuItems;
-			Assert.Equal("SE K750", items[2].Text == "N70" ? items[3].Text : items[2].Text);
+			Assert.NotNull(SkinItem(form, "SE K750"));
 
 			items[2].PerformClick();
 
-			Assert.Equal(new Size(80, 120), form.Size);
-			Assert.Equal(new Rectangle(10, 10, 60, 80), CaptureArea(form));
+			Assert.Equal(new Size(120, 160), form.Size);
+			Assert.Equal(new Rectangle(10, 10, 70, 80), CaptureArea(form));
 			Assert.False(form.Region.IsVisible(1, 1));
 			Assert.True(form.Region.IsVisible(5, 5));
 			Assert.False(form.Region.IsVisible(40, 40));
@@ -53,7 +53,7 @@ namespace Weys
 			Assert.True(items[3].Checked);
 			Key(form, Keys.Home);
 			Assert.True(items[0].Checked);
-			Assert.Equal(new Size(60 + 40, 80 + 70), form.Size);
+			Assert.Equal(new Size(70 + 40, 80 + 70), form.Size);
 		}
 
 		[Fact]
@@ -62,21 +62,19 @@ namespace Weys
 			SaveSkin("N70", 2);
 			SaveSkin("N80", 1);
 			WeysForm form = Start();
-			Menu.MenuItemCollection items = Get<MenuItem>(form, "menuItemSkins").MenuItems;
 			MenuItem menuItemSwitch = Get<MenuItem>(form, "menuItemSwitch");
-			int n70 = items[2].Text == "N70" ? 2 : 3;
-			items[5 - n70].PerformClick();
+			SkinItem(form, "N80").PerformClick();
 			Raise(Get<ContextMenu>(form, "contextMenu"), typeof(ContextMenu), "OnPopup", EventArgs.Empty);
 			Assert.False(menuItemSwitch.Enabled);
-			items[n70].PerformClick();
+			SkinItem(form, "N70").PerformClick();
 			Raise(Get<ContextMenu>(form, "contextMenu"), typeof(ContextMenu), "OnPopup", EventArgs.Empty);
 			Assert.True(menuItemSwitch.Enabled);
 
 			Click(form, "menuItemSwitch");
-			Assert.Equal(new Rectangle(10, 20, 60, 60), CaptureArea(form));
+			Assert.Equal(new Rectangle(10, 20, 70, 60), CaptureArea(form));
 			Assert.Equal("60", Get<TextBox>(form, "textBoxHeight").Text);
 			Click(form, "menuItemSwitch");
-			Assert.Equal(new Rectangle(10, 10, 60, 80), CaptureArea(form));
+			Assert.Equal(new Rectangle(10, 10, 70, 80), CaptureArea(form));
 		}
 
 		[Fact]
@@ -132,7 +130,7 @@ namespace Weys
 			String page = System.IO.File.ReadAllText("webpage/Nokia_70.htm");
 			Assert.Contains("src=\"./res/N70_mode1.png\"", page);
 			Bitmap preview = new Bitmap("webpage/res/N70_mode1.png");
-			Assert.Equal(new Size(80, 120), preview.Size);
+			Assert.Equal(new Size(120, 160), preview.Size);
 			Assert.Equal(0, preview.GetPixel(1, 1).A);
 			Assert.Equal(255, preview.GetPixel(5, 5).A);
 			preview.Dispose();
