@@ -42,6 +42,8 @@ namespace Weys
 			Assert.Equal(new Point(30, 40), form.Location);
 			Key(form, Keys.PageDown);
 			Assert.True(SkinItem(form, "N80").Checked);
+			Key(form, Keys.Home);
+			Assert.Equal(new Point(110 - 48, 150 - 32), Get<TextBox>(form, "textBoxHeight").Location);
 		}
 
 		[Fact]

@@ -54,6 +54,7 @@ namespace Weys
 			Key(form, Keys.Home);
 			Assert.True(items[0].Checked);
 			Assert.Equal(new Size(70 + 40, 80 + 70), form.Size);
+			Assert.Equal(new Point(110 - 48, 150 - 32), Get<TextBox>(form, "textBoxHeight").Location);
 		}
 
 		[Fact]
