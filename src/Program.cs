@@ -17,8 +17,9 @@ namespace Weys
 		}
 
 		/// <summary>
-		/// The frame as Weys starts it. Mono's ContainerControl takes Alt+arrow keys to move the focus,
-		/// where .NET leaves them to the focused box; as input keys they reach its KeyDown, as on Windows.
+		/// The frame as Weys starts it, with two differences of Mono's Windows Forms met. Mono's
+		/// ContainerControl takes Alt+arrow keys to move the focus, where .NET leaves them to the focused
+		/// box: as input keys they reach its KeyDown, as on Windows. And see KeepHiddenControlsAnchored.
 		/// </summary>
 		public static WeysForm CreateForm()
 		{
