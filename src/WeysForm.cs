@@ -661,7 +661,14 @@ namespace Weys
 			}
 			if (!System.IO.Directory.Exists(settings.DefaultSavePath))
 				System.IO.Directory.CreateDirectory(settings.DefaultSavePath);
-			captureImage.Save(settings.DefaultSavePath+ baseName+"."+settings.DefaultSaveFormat,GetImageFormatFromExt(settings.DefaultSaveFormat));
+			try
+			{
+				captureImage.Save(settings.DefaultSavePath+ baseName+"."+settings.DefaultSaveFormat,GetImageFormatFromExt(settings.DefaultSaveFormat));
+			}
+			catch (Exception ex)
+			{
+				MsgBox.Show(this,ex.Message,"Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+			}
 		}
 
 		private void WeysForm_Load(object sender, System.EventArgs e)
@@ -686,7 +693,14 @@ namespace Weys
 			{
 				String filename = dlg.FileName;
 				String ext=filename.Substring(filename.LastIndexOf("."),filename.Length-filename.LastIndexOf("."));
-				captureImage.Save(dlg.FileName,GetImageFormatFromExt(ext));
+				try
+				{
+					captureImage.Save(dlg.FileName,GetImageFormatFromExt(ext));
+				}
+				catch (Exception ex)
+				{
+					MsgBox.Show(this,ex.Message,"Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+				}
 			}
 		}
 

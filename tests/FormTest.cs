@@ -119,20 +119,22 @@ namespace Weys
 		protected delegate void DialogAnswer(Form dialog);
 
 		/// <summary>
-		/// Runs the action, which opens a dialog, and hands that dialog to the answer.
+		/// Runs the action, which opens dialogs one after another, and hands each to the next answer.
 		/// </summary>
-		protected static void WithDialog(MethodInvoker action, DialogAnswer answer)
+		protected static void WithDialog(MethodInvoker action, params DialogAnswer[] answers)
 		{
+			int answered = 0;
+			Form last = null;
 			Timer timer = new Timer();
 			timer.Interval = 100;
 			timer.Tick += delegate
 			{
 				foreach (Form form in Application.OpenForms)
 				{
-					if (form.Modal)
+					if (form.Modal && form != last && answered < answers.Length)
 					{
-						timer.Stop();
-						answer(form);
+						last = form;
+						answers[answered++](form);
 						return;
 					}
 				}

@@ -104,7 +104,28 @@ namespace Weys
 			String path = System.IO.Path.Combine(Folder, "captures/shot.jpg");
 			System.IO.Directory.CreateDirectory("captures");
 
-			WithDialog(delegate { Raise(form, typeof(Control), "OnDoubleClick", EventArgs.Empty); }, delegate(Form dialog)
+			WithDialog(delegate { Raise(form, typeof(Control), "OnDoubleClick", EventArgs.Empty); }, SaveAs(path));
+
+			Image image = Image.FromFile(path);
+			Assert.Equal(System.Drawing.Imaging.ImageFormat.Jpeg, image.RawFormat);
+			Assert.Equal(new Size(176, 220), image.Size);
+			image.Dispose();
+			String caption = null;
+			WithDialog(delegate { Raise(form, typeof(Control), "OnDoubleClick", EventArgs.Empty); }, SaveAs(path + ".tif"), delegate(Form box)
+			{
+				caption = box.Text;
+				box.Close();
+			});
+			Assert.Equal("Error", caption);
+			Assert.False(System.IO.File.Exists(path + ".tif"));
+		}
+
+		/// <summary>
+		/// Types the path into the Save As dialog and saves.
+		/// </summary>
+		private static DialogAnswer SaveAs(String path)
+		{
+			return delegate(Form dialog)
 			{
 				foreach (Control control in dialog.Controls)
 				{
@@ -114,12 +135,7 @@ namespace Weys
 					}
 				}
 				((Button)dialog.AcceptButton).PerformClick();
-			});
-
-			Image image = Image.FromFile(path);
-			Assert.Equal(System.Drawing.Imaging.ImageFormat.Jpeg, image.RawFormat);
-			Assert.Equal(new Size(176, 220), image.Size);
-			image.Dispose();
+			};
 		}
 
 		[Fact]

@@ -59,6 +59,9 @@ namespace Weys
 			Click(form, "menuItemCapture");
 
 			Assert.Single(System.IO.Directory.GetFiles("captures", "*.jpg"));
+			Environment.SetEnvironmentVariable("EDITOR", "sed -i s/>jpg</>tif</");
+			Click(form, "menuItemSettings");
+			Assert.Equal("Error", CloseMessageBox(delegate { Click(form, "menuItemCapture"); }));
 		}
 
 		[Fact]
