@@ -336,26 +336,26 @@ namespace Weys
             this.ResumeLayout(false);
         }
         #endregion
-        #region PData operation
+        #region Screen capture
 
         private unsafe System.Drawing.Image CaptureFullScreen()
         {
             this.Visible = false;
             System.Drawing.Image img;
-            IntPtr wnd1 = WinAPI.CreateDC("DISPLAY", null, null, IntPtr.Zero);
-            System.Drawing.Graphics g1 = System.Drawing.Graphics.FromHdc(wnd1);
+            IntPtr screenHdc = WinAPI.CreateDC("DISPLAY", null, null, IntPtr.Zero);
+            System.Drawing.Graphics screenGraphics = System.Drawing.Graphics.FromHdc(screenHdc);
 
 
-            img = new Bitmap(Screen.PrimaryScreen.Bounds.Width, Screen.PrimaryScreen.Bounds.Height, g1);
+            img = new Bitmap(Screen.PrimaryScreen.Bounds.Width, Screen.PrimaryScreen.Bounds.Height, screenGraphics);
             System.Drawing.Graphics drawGraphics = System.Drawing.Graphics.FromImage(img);
             this.Visible = false;
-            wnd1 = g1.GetHdc();
-            IntPtr wnd2 = drawGraphics.GetHdc();
+            screenHdc = screenGraphics.GetHdc();
+            IntPtr drawHdc = drawGraphics.GetHdc();
 
 
-            WinAPI.BitBlt(wnd2, 0, 0, Screen.PrimaryScreen.Bounds.Width, Screen.PrimaryScreen.Bounds.Height, wnd1, 0, 0, 13369376);
-            g1.ReleaseHdc(wnd1);
-            drawGraphics.ReleaseHdc(wnd2);
+            WinAPI.BitBlt(drawHdc, 0, 0, Screen.PrimaryScreen.Bounds.Width, Screen.PrimaryScreen.Bounds.Height, screenHdc, 0, 0, 13369376);
+            screenGraphics.ReleaseHdc(screenHdc);
+            drawGraphics.ReleaseHdc(drawHdc);
             this.Visible = true;
             drawGraphics.Dispose();
             return img;
@@ -365,20 +365,20 @@ namespace Weys
         {
             this.Visible = false;
             System.Drawing.Image img;
-            IntPtr wnd1 = WinAPI.CreateDC("DISPLAY", null, null, IntPtr.Zero);
-            System.Drawing.Graphics g1 = System.Drawing.Graphics.FromHdc(wnd1);
+            IntPtr screenHdc = WinAPI.CreateDC("DISPLAY", null, null, IntPtr.Zero);
+            System.Drawing.Graphics screenGraphics = System.Drawing.Graphics.FromHdc(screenHdc);
 
 
-            img = new Bitmap(captureArea.Width, captureArea.Height, g1);
+            img = new Bitmap(captureArea.Width, captureArea.Height, screenGraphics);
             System.Drawing.Graphics drawGraphics = System.Drawing.Graphics.FromImage(img);
             this.Visible = false;
-            wnd1 = g1.GetHdc();
-            IntPtr wnd2 = drawGraphics.GetHdc();
+            screenHdc = screenGraphics.GetHdc();
+            IntPtr drawHdc = drawGraphics.GetHdc();
 
 
-            WinAPI.BitBlt(wnd2, 0, 0, captureArea.Width, captureArea.Height, wnd1, this.Left + captureArea.X, this.Top + captureArea.Y, 13369376);
-            g1.ReleaseHdc(wnd1);
-            drawGraphics.ReleaseHdc(wnd2);
+            WinAPI.BitBlt(drawHdc, 0, 0, captureArea.Width, captureArea.Height, screenHdc, this.Left + captureArea.X, this.Top + captureArea.Y, 13369376);
+            screenGraphics.ReleaseHdc(screenHdc);
+            drawGraphics.ReleaseHdc(drawHdc);
             this.Visible = true;
             drawGraphics.Dispose();
             return img;
