@@ -353,7 +353,7 @@ namespace Weys
             IntPtr drawHdc = drawGraphics.GetHdc();
 
 
-            WinAPI.BitBlt(drawHdc, 0, 0, Screen.PrimaryScreen.Bounds.Width, Screen.PrimaryScreen.Bounds.Height, screenHdc, 0, 0, 13369376);
+            WinAPI.BitBlt(drawHdc, 0, 0, Screen.PrimaryScreen.Bounds.Width, Screen.PrimaryScreen.Bounds.Height, screenHdc, 0, 0, (int)CopyPixelOperation.SourceCopy);
             screenGraphics.ReleaseHdc(screenHdc);
             drawGraphics.ReleaseHdc(drawHdc);
             this.Visible = true;
@@ -376,7 +376,7 @@ namespace Weys
             IntPtr drawHdc = drawGraphics.GetHdc();
 
 
-            WinAPI.BitBlt(drawHdc, 0, 0, captureArea.Width, captureArea.Height, screenHdc, this.Left + captureArea.X, this.Top + captureArea.Y, 13369376);
+            WinAPI.BitBlt(drawHdc, 0, 0, captureArea.Width, captureArea.Height, screenHdc, this.Left + captureArea.X, this.Top + captureArea.Y, (int)CopyPixelOperation.SourceCopy);
             screenGraphics.ReleaseHdc(screenHdc);
             drawGraphics.ReleaseHdc(drawHdc);
             this.Visible = true;
