@@ -543,9 +543,9 @@ namespace Weys
 					{
 						if (image.GetPixel(x,y)==trans)
 						{
-							IntPtr oR= WinAPI.CreateRectRgn(x,y,x+1,y+1);
-							WinAPI.CombineRgn(All,All,oR,4);
-							WinAPI.DeleteObject(oR);  
+							IntPtr pixelRegion= WinAPI.CreateRectRgn(x,y,x+1,y+1);
+							WinAPI.CombineRgn(All,All,pixelRegion,4);
+							WinAPI.DeleteObject(pixelRegion);  
 						}
 					}
 				}
@@ -559,11 +559,11 @@ namespace Weys
 
 		private void SetTransparency()
 		{
-			IntPtr oR= WinAPI.CreateRectRgn(captureArea.Left,captureArea.Top,captureArea.Right,captureArea.Bottom);
+			IntPtr capRegion= WinAPI.CreateRectRgn(captureArea.Left,captureArea.Top,captureArea.Right,captureArea.Bottom);
 			IntPtr  All = WinAPI.CreateRectRgn(0,0,Width,Height);
-			WinAPI.CombineRgn(All,All,oR,4);
+			WinAPI.CombineRgn(All,All,capRegion,4);
 			WinAPI.SetWindowRgn(Handle,All,true);
-			WinAPI.DeleteObject(oR);
+			WinAPI.DeleteObject(capRegion);
 			WinAPI.DeleteObject(All);
 
 		}
