@@ -95,9 +95,8 @@ namespace Weys
                         }
                     }
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
-                    String msg = e.Message;
                     MsgBox.Show(this, "Error loading setting file settings.xml. Default settings are apllied", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     settings = new Settings();
                     settings.DefaultCaptureSize = captureArea.Size;
