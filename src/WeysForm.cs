@@ -421,7 +421,6 @@ namespace Weys
 				}
 				row=row.Substring(8);
 				skin.ActiveSkin.SkinImage=new Bitmap("./skins/"+row);
-				row.Trim();
 
 
 				
